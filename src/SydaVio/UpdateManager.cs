@@ -21,7 +21,7 @@ namespace SydaVio
 
         public UpdateManager()
         {
-            updateUrl = "https://updates.example/Production/updates.json";
+            updateUrl = Environment.GetEnvironmentVariable("SYDAVIO_UPDATE_URL") ?? "https://updates.example/Production/updates.json";
             appId = "SydaVio";
         }
 
