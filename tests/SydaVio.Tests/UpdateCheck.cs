@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SydaVio.Tests
+{
+    /// <summary>
+    /// Runs the update check as Program joins it: a form whose Shown awaits StartAsync, inside
+    /// Application.Run on the tests' UI thread, against a manifest served on 127.0.0.1. Each dialog is
+    /// answered with the button that answers names for its title, else OK.
+    /// </summary>
+    internal sealed class UpdateCheck
+    {
+        public static readonly byte[] Msi = Encoding.ASCII.GetBytes("placeholder installer");
+        public static readonly string MsiHash = string.Concat(
+            SHA256.Create().ComputeHash(Msi).Select(b => b.ToString("x2")));
+        public static readonly string MsiPath = OPPLogger.GetFile("LordeNiaTokensUtility.msi");
+
+        public readonly List<string> Dialogs = new List<string>();
+        public bool Exited;
+        public string Log;
+
+        /// <summary>The manifest with one SydaVio entry; {url} becomes the served MSI's URL.</summary>
+        public static string Manifest(string version, string hash, string flags = "") =>
+            "{\"apps\":{\"SydaVio\":{\"version\":\"" + version + "\",\"minSupportedVersion\":\"1.7.0.0\"," +
+            "\"url\":\"{url}\",\"hash\":\"" + hash + "\",\"changelog\":\"Fixes\"" + flags + "}}}";
+
+        public static UpdateCheck Run(string manifest, params string[] answers)
+        {
+            var check = new UpdateCheck();
+            File.Delete(MsiPath);
+            string logPath = OPPLogger.GetFile("SydaVio.log");
+            File.AppendAllText(logPath, "");
+            long logStart = new FileInfo(logPath).Length;
+
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string baseUrl = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(baseUrl);
+                listener.Start();
+                Task.Run(() => Serve(listener, manifest.Replace("{url}", baseUrl + "SydaVio.msi")));
+                Environment.SetEnvironmentVariable("SYDAVIO_UPDATE_URL", baseUrl + "updates.json");
+
+                UiThread.Run(() => check.ShowMainForm(answers));
+            }
+
+            using (var log = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                log.Seek(logStart, SeekOrigin.Begin);
+                check.Log = new StreamReader(log).ReadToEnd();
+            }
+            return check;
+        }
+
+        private static void Serve(HttpListener listener, string manifest)
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); }
+                catch (Exception) { return; }
+
+                byte[] body = context.Request.Url.AbsolutePath == "/updates.json"
+                    ? Encoding.UTF8.GetBytes(manifest)
+                    : Msi;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
+        }
+
+        private void ShowMainForm(string[] answers)
+        {
+            var main = new Form { Text = "SydaVio" };
+            main.FormClosing += (s, e) => Exited |= e.CloseReason == CloseReason.ApplicationExitCall;
+            main.Shown += async (s, e) =>
+            {
+                await new UpdateManager().StartAsync();
+                if (!Exited)
+                    main.Close();
+            };
+
+            var answered = new HashSet<Form>();
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (dialog == main || !dialog.Visible || !answered.Add(dialog))
+                        continue;
+
+                    Dialogs.Add(dialog.Text + ": " + string.Join(" | ",
+                        dialog.Controls.Cast<Control>().Select(c => c.Text)));
+                    string answer = answers.FirstOrDefault(a => a.StartsWith(dialog.Text + "="));
+                    string button = answer == null ? "OK" : answer.Substring(dialog.Text.Length + 1);
+                    dialog.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick();
+                }
+            };
+            timer.Start();
+
+            Application.Run(main);
+            timer.Dispose();
+        }
+    }
+}
