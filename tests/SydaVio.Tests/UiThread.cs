@@ -1,13 +1,16 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 
 namespace SydaVio.Tests
 {
     /// <summary>
-    /// Runs test code on one STA thread for the whole test run. Mono's Windows Forms posts every
+    /// Runs test code on one STA thread for the whole test run: Mono's Windows Forms posts every
     /// await continuation to the thread that first used it, so all forms must live on that one.
     /// </summary>
     internal static class UiThread
@@ -16,6 +19,10 @@ namespace SydaVio.Tests
 
         static UiThread()
         {
+            // Under Mono with no sound device each system sound that a dialog plays holds a pool
+            // thread for good; more threads keep the HTTP calls from waiting seconds for one.
+            ThreadPool.SetMinThreads(32, 32);
+
             var thread = new Thread(() =>
             {
                 foreach (Action action in Work.GetConsumingEnumerable())
@@ -25,15 +32,35 @@ namespace SydaVio.Tests
             thread.Start();
         }
 
-        public static void Run(Action action)
+        /// <summary>
+        /// Runs action on the UI thread and hands each form that opens meanwhile, once it shows,
+        /// to answer, on the same thread.
+        /// </summary>
+        public static void Run(Action action, Action<Form> answer)
         {
             Exception error = null;
             var done = new ManualResetEventSlim();
             Work.Add(() =>
             {
+                var seen = new HashSet<Form>(Application.OpenForms.Cast<Form>());
+                var timer = new System.Windows.Forms.Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                    {
+                        if (form.Visible && seen.Add(form))
+                            answer(form);
+                    }
+                };
+                timer.Start();
+
                 try { action(); }
                 catch (Exception e) { error = e; }
-                finally { done.Set(); }
+                finally
+                {
+                    timer.Dispose();
+                    done.Set();
+                }
             });
 
             Assert.True(done.Wait(TimeSpan.FromSeconds(60)), "the UI thread did not finish");

@@ -6,7 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
-using System.Threading.Tasks;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -16,8 +16,9 @@ namespace SydaVio.Tests
 {
     /// <summary>
     /// Runs the update check as Program joins it: a form whose Shown awaits StartAsync, inside
-    /// Application.Run on the tests' UI thread, against a manifest served on 127.0.0.1. Each dialog is
-    /// answered with the button that answers names for its title, else OK.
+    /// Application.Run on the tests' UI thread, against a manifest served on 127.0.0.1. Each
+    /// dialog is answered with the button that answers names for its title, else OK. The msiexec stand-in
+    /// in stubs/ is on PATH, and Installs holds the lines it logged.
     /// </summary>
     internal sealed class UpdateCheck
     {
@@ -29,11 +30,23 @@ namespace SydaVio.Tests
         public readonly List<string> Dialogs = new List<string>();
         public bool Exited;
         public string Log;
+        public string Installs;
+        private Form main;
+
+        static UpdateCheck()
+        {
+            string stubs = Path.GetFullPath(
+                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
+            Environment.SetEnvironmentVariable("PATH",
+                stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
 
         /// <summary>The manifest with one SydaVio entry; {url} becomes the served MSI's URL.</summary>
-        public static string Manifest(string version, string hash, string flags = "") =>
-            "{\"apps\":{\"SydaVio\":{\"version\":\"" + version + "\",\"minSupportedVersion\":\"1.7.0.0\"," +
-            "\"url\":\"{url}\",\"hash\":\"" + hash + "\",\"changelog\":\"Fixes\"" + flags + "}}}";
+        public static string Manifest(string version, string hash, string flags = "",
+            string minVersion = "1.7.0.0") =>
+            "{\"apps\":{\"SydaVio\":{\"version\":\"" + version + "\",\"minSupportedVersion\":\"" +
+            minVersion + "\",\"url\":\"{url}\",\"hash\":\"" + hash + "\",\"changelog\":\"Fixes\"" +
+            flags + "}}}";
 
         public static UpdateCheck Run(string manifest, params string[] answers)
         {
@@ -42,6 +55,8 @@ namespace SydaVio.Tests
             string logPath = OPPLogger.GetFile("SydaVio.log");
             File.AppendAllText(logPath, "");
             long logStart = new FileInfo(logPath).Length;
+            string installLog = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("MSIEXEC_LOG", installLog);
 
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -52,10 +67,11 @@ namespace SydaVio.Tests
             {
                 listener.Prefixes.Add(baseUrl);
                 listener.Start();
-                Task.Run(() => Serve(listener, manifest.Replace("{url}", baseUrl + "SydaVio.msi")));
+                string served = manifest.Replace("{url}", baseUrl + "SydaVio.msi");
+                new Thread(() => Serve(listener, served)) { IsBackground = true }.Start();
                 Environment.SetEnvironmentVariable("SYDAVIO_UPDATE_URL", baseUrl + "updates.json");
 
-                UiThread.Run(() => check.ShowMainForm(answers));
+                UiThread.Run(check.ShowMainForm, dialog => check.Answer(dialog, answers));
             }
 
             using (var log = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
@@ -63,6 +79,8 @@ namespace SydaVio.Tests
                 log.Seek(logStart, SeekOrigin.Begin);
                 check.Log = new StreamReader(log).ReadToEnd();
             }
+            check.Installs = File.ReadAllText(installLog);
+            File.Delete(installLog);
             return check;
         }
 
@@ -82,9 +100,9 @@ namespace SydaVio.Tests
             }
         }
 
-        private void ShowMainForm(string[] answers)
+        private void ShowMainForm()
         {
-            var main = new Form { Text = "SydaVio" };
+            main = new Form { Text = "SydaVio" };
             main.FormClosing += (s, e) => Exited |= e.CloseReason == CloseReason.ApplicationExitCall;
             main.Shown += async (s, e) =>
             {
@@ -92,27 +110,19 @@ namespace SydaVio.Tests
                 if (!Exited)
                     main.Close();
             };
-
-            var answered = new HashSet<Form>();
-            var timer = new System.Windows.Forms.Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form dialog in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    if (dialog == main || !dialog.Visible || !answered.Add(dialog))
-                        continue;
-
-                    Dialogs.Add(dialog.Text + ": " + string.Join(" | ",
-                        dialog.Controls.Cast<Control>().Select(c => c.Text)));
-                    string answer = answers.FirstOrDefault(a => a.StartsWith(dialog.Text + "="));
-                    string button = answer == null ? "OK" : answer.Substring(dialog.Text.Length + 1);
-                    dialog.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick();
-                }
-            };
-            timer.Start();
-
             Application.Run(main);
-            timer.Dispose();
+        }
+
+        private void Answer(Form dialog, string[] answers)
+        {
+            if (dialog == main)
+                return;
+
+            Dialogs.Add(dialog.Text + ": " + string.Join(" | ",
+                dialog.Controls.Cast<Control>().Select(c => c.Text)));
+            string answer = answers.FirstOrDefault(a => a.StartsWith(dialog.Text + "="));
+            string button = answer == null ? "OK" : answer.Substring(dialog.Text.Length + 1);
+            dialog.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick();
         }
     }
 }

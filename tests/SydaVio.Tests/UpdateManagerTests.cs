@@ -15,7 +15,28 @@ namespace SydaVio.Tests
             string prompt = Assert.Single(check.Dialogs);
             Assert.StartsWith("Update Available:", prompt);
             Assert.Contains("Fixes", prompt);
+            Assert.Equal("", check.Installs);
             Assert.False(check.Exited);
+        }
+
+        [Fact]
+        public void UpdateNowInstallsWithTheInstallerUiAndExits()
+        {
+            var check = UpdateCheck.Run(UpdateCheck.Manifest("1.7.1.0", UpdateCheck.MsiHash),
+                "Update Available=Update Now");
+
+            Assert.Equal($"msiexec /i {UpdateCheck.MsiPath}\n", check.Installs);
+            Assert.True(check.Exited);
+        }
+
+        [Fact]
+        public void VersionBelowTheMinimumForcesAPassiveInstall()
+        {
+            var check = UpdateCheck.Run(UpdateCheck.Manifest("1.8.0.0", UpdateCheck.MsiHash, "", "1.8.0.0"));
+
+            Assert.Equal("Error: Error | Update required to continue. | OK", Assert.Single(check.Dialogs));
+            Assert.Equal($"msiexec /i {UpdateCheck.MsiPath} /passive /norestart\n", check.Installs);
+            Assert.True(check.Exited);
         }
 
         [Fact]
@@ -26,6 +47,7 @@ namespace SydaVio.Tests
             Assert.False(File.Exists(UpdateCheck.MsiPath));
             Assert.StartsWith("Update Error:", Assert.Single(check.Dialogs));
             Assert.Contains("Hash verification failed", check.Log);
+            Assert.Equal("", check.Installs);
             Assert.False(check.Exited);
         }
 
