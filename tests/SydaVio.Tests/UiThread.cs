@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
@@ -15,13 +16,15 @@ namespace SydaVio.Tests
     /// </summary>
     internal static class UiThread
     {
+        public static readonly string Stubs = Path.GetFullPath(
+            Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
+
         private static readonly BlockingCollection<Action> Work = new BlockingCollection<Action>();
 
         static UiThread()
         {
-            // Under Mono with no sound device each system sound that a dialog plays holds a pool
-            // thread for good; more threads keep the HTTP calls from waiting seconds for one.
-            ThreadPool.SetMinThreads(32, 32);
+            // The dialogs' system sounds play into the sound card stand-in.
+            Environment.SetEnvironmentVariable("ALSA_CONFIG_PATH", Path.Combine(Stubs, "asound.conf"));
 
             var thread = new Thread(() =>
             {

@@ -35,10 +35,8 @@ namespace SydaVio.Tests
 
         static UpdateCheck()
         {
-            string stubs = Path.GetFullPath(
-                Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs"));
             Environment.SetEnvironmentVariable("PATH",
-                stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
+                UiThread.Stubs + ":" + Environment.GetEnvironmentVariable("PATH"));
         }
 
         /// <summary>The manifest with one SydaVio entry; {url} becomes the served MSI's URL.</summary>

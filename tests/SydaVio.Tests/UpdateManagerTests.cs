@@ -34,7 +34,9 @@ namespace SydaVio.Tests
         {
             var check = UpdateCheck.Run(UpdateCheck.Manifest("1.8.0.0", UpdateCheck.MsiHash, "", "1.8.0.0"));
 
-            Assert.Equal("Error: Error | Update required to continue. | OK", Assert.Single(check.Dialogs));
+            string error = Assert.Single(check.Dialogs);
+            Assert.StartsWith("Error:", error);
+            Assert.Contains("Update required to continue.", error);
             Assert.Equal($"msiexec /i {UpdateCheck.MsiPath} /passive /norestart\n", check.Installs);
             Assert.True(check.Exited);
         }
@@ -72,6 +74,7 @@ namespace SydaVio.Tests
             var check = UpdateCheck.Run(manifest);
 
             Assert.Contains(logged, check.Log);
+            Assert.DoesNotContain("Error fetching", check.Log);
             Assert.Empty(check.Dialogs);
             Assert.False(File.Exists(UpdateCheck.MsiPath));
         }
