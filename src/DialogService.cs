@@ -82,6 +82,7 @@ public static class DialogService
         form.Controls.Add(lblTitle);
         form.Controls.Add(lblMsg);
         form.Controls.Add(btnOk);
+        btnOk.BringToFront();
 
         // AcceptButton lets Enter close the dialog. The button's DialogResult of OK closes the
         // form with no Click handler.
@@ -139,6 +140,7 @@ public static class DialogService
         form.Controls.Add(lblTitle);
         form.Controls.Add(lblMsg);
         form.Controls.Add(bar);
+        bar.BringToFront();
 
         // Show returns at once. DoEvents pumps messages so the form paints before the caller
         // starts blocking work on the same thread.
