@@ -29,14 +29,25 @@ namespace SydaVio.Tests
             Assert.True(check.Exited);
         }
 
-        [Fact]
-        public void VersionBelowTheMinimumForcesAPassiveInstall()
+        [Theory]
+        [InlineData("1.8.0.0", "", true)]
+        [InlineData("1.7.0.0", ",\"silent\":true", false)]
+        public void ForcedOrSilentUpdateInstallsPassivelyAndExits(string minVersion, string flags,
+            bool forced)
         {
-            var check = UpdateCheck.Run(UpdateCheck.Manifest("1.8.0.0", UpdateCheck.MsiHash, "", "1.8.0.0"));
+            var check = UpdateCheck.Run(UpdateCheck.Manifest("1.8.0.0", UpdateCheck.MsiHash, flags,
+                minVersion));
 
-            string error = Assert.Single(check.Dialogs);
-            Assert.StartsWith("Error:", error);
-            Assert.Contains("Update required to continue.", error);
+            if (forced)
+            {
+                string error = Assert.Single(check.Dialogs);
+                Assert.StartsWith("Error:", error);
+                Assert.Contains("Update required to continue.", error);
+            }
+            else
+            {
+                Assert.Empty(check.Dialogs);
+            }
             Assert.Equal($"msiexec /i {UpdateCheck.MsiPath} /passive /norestart\n", check.Installs);
             Assert.True(check.Exited);
         }
