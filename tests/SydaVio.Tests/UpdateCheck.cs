@@ -17,8 +17,8 @@ namespace SydaVio.Tests
     /// <summary>
     /// Runs the update check as Program joins it: a form whose Shown awaits StartAsync, inside
     /// Application.Run on the tests' UI thread, against a manifest served on 127.0.0.1. Each
-    /// dialog is answered with the button that answers names for its title, else OK. The msiexec stand-in
-    /// in stubs/ is on PATH, and Installs holds the lines it logged.
+    /// dialog is answered with the button that answers names for its title, else OK. The
+    /// msiexec stand-in in stubs/ is on PATH, and Installs holds the lines it logged.
     /// </summary>
     internal sealed class UpdateCheck
     {
@@ -52,7 +52,7 @@ namespace SydaVio.Tests
             File.Delete(MsiPath);
             string logPath = OPPLogger.GetFile("SydaVio.log");
             File.AppendAllText(logPath, "");
-            long logStart = new FileInfo(logPath).Length;
+            int logStart = File.ReadAllText(logPath).Length;
             string installLog = Path.GetTempFileName();
             Environment.SetEnvironmentVariable("MSIEXEC_LOG", installLog);
 
@@ -72,11 +72,7 @@ namespace SydaVio.Tests
                 UiThread.Run(check.ShowMainForm, dialog => check.Answer(dialog, answers));
             }
 
-            using (var log = new FileStream(logPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                log.Seek(logStart, SeekOrigin.Begin);
-                check.Log = new StreamReader(log).ReadToEnd();
-            }
+            check.Log = File.ReadAllText(logPath).Substring(logStart);
             check.Installs = File.ReadAllText(installLog);
             File.Delete(installLog);
             return check;
