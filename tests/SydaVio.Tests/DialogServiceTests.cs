@@ -9,7 +9,8 @@ namespace SydaVio.Tests
     public class DialogServiceTests
     {
         private static Control ControlAtPlaceOf(Form form, Control control) =>
-            form.GetChildAtPoint(new Point(control.Left + control.Width / 2, control.Top + control.Height / 2));
+            form.GetChildAtPoint(new Point(control.Left + control.Width / 2,
+                control.Top + control.Height / 2));
 
         private static Button ButtonOf(Form form, string text) =>
             form.Controls.OfType<Button>().Single(b => b.Text == text);
@@ -20,8 +21,11 @@ namespace SydaVio.Tests
             Control atOk = null;
             UiThread.Run(() => DialogService.ShowInfo("Token found"), dialog =>
             {
-                atOk = ControlAtPlaceOf(dialog, ButtonOf(dialog, "OK"));
-                ((atOk as Button) ?? ButtonOf(dialog, "OK")).PerformClick();
+                Button ok = ButtonOf(dialog, "OK");
+                atOk = ControlAtPlaceOf(dialog, ok);
+                // Clicks what lies at the button's place; a covered button is clicked directly,
+                // so that the dialog still closes.
+                ((atOk as Button) ?? ok).PerformClick();
             });
 
             Assert.IsType<Button>(atOk);
