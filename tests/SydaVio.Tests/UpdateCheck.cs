@@ -17,8 +17,8 @@ namespace SydaVio.Tests
     /// <summary>
     /// Runs the update check as Program joins it: a form whose Shown awaits StartAsync, inside
     /// Application.Run on the tests' UI thread, against a manifest served on 127.0.0.1. Each
-    /// dialog is answered with the button that answers names for its title, else OK. The
-    /// msiexec stand-in in stubs/ is on PATH, and Installs holds the lines it logged.
+    /// dialog is answered with OK, the update prompt with promptAnswer. The msiexec stand-in in
+    /// stubs/ is on PATH, and Installs holds the lines it logged.
     /// </summary>
     internal sealed class UpdateCheck
     {
@@ -46,7 +46,7 @@ namespace SydaVio.Tests
             minVersion + "\",\"url\":\"{url}\",\"hash\":\"" + hash + "\",\"changelog\":\"Fixes\"" +
             flags + "}}}";
 
-        public static UpdateCheck Run(string manifest, params string[] answers)
+        public static UpdateCheck Run(string manifest, string promptAnswer = "Later")
         {
             var check = new UpdateCheck();
             File.Delete(MsiPath);
@@ -69,7 +69,7 @@ namespace SydaVio.Tests
                 new Thread(() => Serve(listener, served)) { IsBackground = true }.Start();
                 Environment.SetEnvironmentVariable("SYDAVIO_UPDATE_URL", baseUrl + "updates.json");
 
-                UiThread.Run(check.ShowMainForm, dialog => check.Answer(dialog, answers));
+                UiThread.Run(check.ShowMainForm, dialog => check.Answer(dialog, promptAnswer));
             }
 
             check.Log = File.ReadAllText(logPath).Substring(logStart);
@@ -107,15 +107,14 @@ namespace SydaVio.Tests
             Application.Run(main);
         }
 
-        private void Answer(Form dialog, string[] answers)
+        private void Answer(Form dialog, string promptAnswer)
         {
             if (dialog == main)
                 return;
 
             Dialogs.Add(dialog.Text + ": " + string.Join(" | ",
                 dialog.Controls.Cast<Control>().Select(c => c.Text)));
-            string answer = answers.FirstOrDefault(a => a.StartsWith(dialog.Text + "="));
-            string button = answer == null ? "OK" : answer.Substring(dialog.Text.Length + 1);
+            string button = dialog.Text == "Update Available" ? promptAnswer : "OK";
             dialog.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick();
         }
     }

@@ -8,8 +8,7 @@ namespace SydaVio.Tests
         [Fact]
         public void NewerVersionIsDownloadedVerifiedAndOffered()
         {
-            var check = UpdateCheck.Run(UpdateCheck.Manifest("1.7.1.0", UpdateCheck.MsiHash),
-                "Update Available=Later");
+            var check = UpdateCheck.Run(UpdateCheck.Manifest("1.7.1.0", UpdateCheck.MsiHash));
 
             Assert.Equal(UpdateCheck.Msi, File.ReadAllBytes(UpdateCheck.MsiPath));
             string prompt = Assert.Single(check.Dialogs);
@@ -23,7 +22,7 @@ namespace SydaVio.Tests
         public void UpdateNowInstallsWithTheInstallerUiAndExits()
         {
             var check = UpdateCheck.Run(UpdateCheck.Manifest("1.7.1.0", UpdateCheck.MsiHash),
-                "Update Available=Update Now");
+                "Update Now");
 
             Assert.Equal($"msiexec /i {UpdateCheck.MsiPath}\n", check.Installs);
             Assert.True(check.Exited);
