@@ -87,7 +87,8 @@ public static class DialogService
         // AcceptButton lets Enter close the dialog. The button's DialogResult of OK closes the
         // form with no Click handler.
         form.AcceptButton = btnOk;
-        form.ShowDialog();
+        using (form)
+            form.ShowDialog();
     }
 
     /// <summary>
@@ -255,7 +256,8 @@ public static class DialogService
         form.Controls.Add(btnUpdate);
         form.Controls.Add(btnLater);
 
-        return form.ShowDialog();
+        using (form)
+            return form.ShowDialog();
     }
 
 
@@ -388,6 +390,7 @@ public static class DialogService
         // adjust height dynamically
         form.Height = btnOk.Bottom + 70;
 
-        form.ShowDialog();
+        using (form)
+            form.ShowDialog();
     }
 }
