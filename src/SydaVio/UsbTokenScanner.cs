@@ -86,7 +86,7 @@ namespace SydaVio
                     byte[] hwIdBuffer = new byte[2048];
                     string hwId = "";
 
-                    if (SetupDiGetDeviceRegistryProperty(deviceInfoSet, ref devInfo, 1,
+                    if (SetupDiGetDeviceRegistryProperty(deviceInfoSet, ref devInfo, SPDRP_HARDWAREID,
                         out _, hwIdBuffer, hwIdBuffer.Length, out _))
                     {
                         // The hardware ID is a REG_MULTI_SZ list. Decoding the whole buffer keeps
