@@ -295,8 +295,8 @@ public static class DialogService
             BorderStyle = BorderStyle.FixedSingle
         };
 
-        // Centres the box using ClientSize, which excludes the borders. lblTitle.Bottom is 0 here
-        // because the label is not docked yet, so the box Top becomes 10.
+        // Centres the box using ClientSize, which excludes the borders. lblTitle.Bottom is the
+        // title's height, 80, as the label still sits at Top 0, so the box Top becomes 90.
         box.Left = (form.ClientSize.Width - box.Width) / 2;
         box.Top = lblTitle.Bottom + 10;
 
